@@ -202,10 +202,6 @@ namespace evmevo
                     ApplyFlipsBase();
                 }
 
-                // Seeds the visibility edge detection so the first UpdateVisibilityStats only
-                // reacts to a real change.
-                _isVisible = GetVisibilityState();
-
                 Initialized = true;
             }
         }

@@ -48,8 +48,8 @@ namespace evmevo {
         }
 
         internal override void UnLoadUnuiqeReferences() {
-            if (EvmevoPhysicsUtility.BeginRaycast != null) {
-                EvmevoPhysicsUtility.BeginRaycast(transform.gameObject);
+            if (EvmevoPhysicsUtility.EndRaycast != null) {
+                EvmevoPhysicsUtility.EndRaycast(transform.gameObject);
             }
         }
 
