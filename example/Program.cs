@@ -23,16 +23,16 @@ internal static class Program
         var quad = GameObject.CreatePrimitive(PrimitiveType.Quad);
         quad.name = "Quad";
         quad.transform.localScale = new Vector3(4, 2, 1);
-        var quadAd = Place(quad, "billboard");
+        var quadAd = Place(quad, "billboard", "red");
         quad.AddComponent<EvmevoStats>();
 
         var sprite = new GameObject("Sprite", typeof(SpriteRenderer));
         sprite.transform.position = new Vector3(-6, 2, 0);
-        var spriteAd = Place(sprite, "billboard");
+        var spriteAd = Place(sprite, "billboard", "red");
 
         var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
-        var rawImageAd = Place(UI(canvas, "RawImage", typeof(RawImage), new Vector3(300, 850)), "ui");
-        var imageAd = Place(UI(canvas, "Image", typeof(Image), new Vector3(300, 250)), "ui");
+        var rawImageAd = Place(UI(canvas, "RawImage", typeof(RawImage), new Vector3(300, 850)), "ui", "blue");
+        var imageAd = Place(UI(canvas, "Image", typeof(Image), new Vector3(300, 250)), "ui", "blue");
 
         // The older component wants an Evmevo shader material on its RawImage.
         var older = UI(canvas, "Older RawImage", typeof(RawImage), new Vector3(1600, 850));
@@ -42,6 +42,7 @@ internal static class Program
         older.SetActive(false);
         var olderComponent = older.AddComponent<RawImageAnimatedTexture>();
         olderComponent.channelName = "older";
+        olderComponent.channelTags = "spot";
         olderComponent.onPlaybackStartedDelegate = delegate { Log("Older RawImage", "OnPlaybackStarted"); };
         older.SetActive(true);
 
@@ -66,10 +67,10 @@ internal static class Program
         }
     }
 
-    private static EvmevoAd Place(GameObject target, string channelName)
+    private static EvmevoAd Place(GameObject target, string channelName, string tags)
     {
         var ad = target.AddComponent<EvmevoAd>();
-        ad.SetEvmevoChannel(new EvmevoChannel { ChannelName = channelName, FallbackClipPath = "house.ppm" });
+        ad.SetEvmevoChannel(new EvmevoChannel { ChannelName = channelName, ChannelTags = tags, FallbackClipPath = "house.ppm" });
         ad.OnPlaybackInit += delegate { Log(target.name, "OnPlaybackInit"); };
         ad.OnPlaybackStarted += delegate { Log(target.name, "OnPlaybackStarted"); };
         ad.OnChannelImpression += delegate { Log(target.name, "OnChannelImpression"); };
