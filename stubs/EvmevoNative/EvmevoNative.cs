@@ -167,9 +167,9 @@ namespace evmevo
         {
             Instance i;
             var playing = instances.TryGetValue(id, out i) && i.Playing != null;
+            width = height = 0;
+            if (playing) OutputSize(i, out width, out height);
             mediaClass = playing ? i.Playing.MediaClass : -1;
-            width = playing ? (i.ForcedWidth > 0 ? i.ForcedWidth : i.Playing.Width) : 0;
-            height = playing ? (i.ForcedHeight > 0 ? i.ForcedHeight : i.Playing.Height) : 0;
             fromLogic = playing && i.FromLogic;
             playbackToken = playing ? i.Token : 0;
             path = playing ? i.Playing.Path : null;
@@ -184,7 +184,8 @@ namespace evmevo
             lastSerial = i.FrameSerial;
             var m = i.Playing;
             var pixels = m.Frames[i.Frame];
-            int w = i.ForcedWidth > 0 ? i.ForcedWidth : m.Width, h = i.ForcedHeight > 0 ? i.ForcedHeight : m.Height;
+            int w, h;
+            OutputSize(i, out w, out h);
             if (w == m.Width && h == m.Height) return pixels;
             var resized = new byte[w * h * 4];
             for (var y = 0; y < h; y++)
@@ -251,6 +252,13 @@ namespace evmevo
 
         /// <summary>A sample of what the screen shows of a playback, for the service's audit.</summary>
         public static void TextureAuditColor(int playbackToken, float screenX, float screenY, float u, float v) { auditSamples++; }
+
+        /// <summary>The media's size, or the size the channel forces.</summary>
+        private static void OutputSize(Instance i, out int width, out int height)
+        {
+            width = i.ForcedWidth > 0 ? i.ForcedWidth : i.Playing.Width;
+            height = i.ForcedHeight > 0 ? i.ForcedHeight : i.Playing.Height;
+        }
 
         private static void Serve(Instance i)
         {

@@ -58,6 +58,8 @@ namespace UnityEngine
         public static Vector3 right { get { return new Vector3(1, 0, 0); } }
         public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
 
+        public float this[int index] { get { return index == 0 ? x : (index == 1 ? y : z); } }
+
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
         public Vector3 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
@@ -178,6 +180,9 @@ namespace UnityEngine
         public Vector3 size { get { return extents * 2f; } }
         public Vector3 min { get { return center - extents; } }
         public Vector3 max { get { return center + extents; } }
+
+        /// <summary>One of the eight corners, 0 to 7.</summary>
+        internal Vector3 Corner(int i) { return center + Vector3.Scale(extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1)); }
 
         public void Encapsulate(Vector3 point)
         {

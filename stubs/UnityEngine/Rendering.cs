@@ -44,8 +44,7 @@ namespace UnityEngine
             var inFront = false;
             for (var i = 0; i < 8; i++)
             {
-                var corner = b.center + Vector3.Scale(b.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
-                var s = WorldToScreenPoint(corner);
+                var s = WorldToScreenPoint(b.Corner(i));
                 if (s.z <= 0) continue;
                 inFront = true;
                 xMin = Math.Min(xMin, s.x); xMax = Math.Max(xMax, s.x);
@@ -94,9 +93,8 @@ namespace UnityEngine
 
         internal static Bounds WorldBounds(Transform t, Bounds local)
         {
-            var b = new Bounds(t.TransformPoint(local.min), Vector3.zero);
-            for (var i = 1; i < 8; i++)
-                b.Encapsulate(t.TransformPoint(local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+            var b = new Bounds(t.TransformPoint(local.Corner(0)), Vector3.zero);
+            for (var i = 1; i < 8; i++) b.Encapsulate(t.TransformPoint(local.Corner(i)));
             return b;
         }
     }
@@ -348,16 +346,15 @@ namespace UnityEngine
             var o = transform.InverseTransformPoint(ray.origin);
             var d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
             float tMin = float.MinValue, tMax = float.MaxValue;
-            for (var axis = 0; axis < 3; axis++)
+            for (var a = 0; a < 3; a++)
             {
-                float oa = axis == 0 ? o.x : axis == 1 ? o.y : o.z, da = axis == 0 ? d.x : axis == 1 ? d.y : d.z;
-                float ca = axis == 0 ? center.x : axis == 1 ? center.y : center.z, ha = (axis == 0 ? size.x : axis == 1 ? size.y : size.z) / 2;
-                if (Math.Abs(da) < 1e-9f)
+                float lo = center[a] - size[a] / 2, hi = center[a] + size[a] / 2;
+                if (Math.Abs(d[a]) < 1e-9f)
                 {
-                    if (oa < ca - ha || oa > ca + ha) return -1;
+                    if (o[a] < lo || o[a] > hi) return -1;
                     continue;
                 }
-                float t1 = (ca - ha - oa) / da, t2 = (ca + ha - oa) / da;
+                float t1 = (lo - o[a]) / d[a], t2 = (hi - o[a]) / d[a];
                 tMin = Math.Max(tMin, Math.Min(t1, t2));
                 tMax = Math.Min(tMax, Math.Max(t1, t2));
             }
