@@ -547,6 +547,13 @@ namespace evmevo
             }
         }
 
+        private void TriggerOnPlaybackInit() { if (OnPlaybackInit != null) { OnPlaybackInit(); } }
+        private void TriggerOnPlaybackComplete() { if (OnPlaybackComplete != null) { OnPlaybackComplete(); } }
+        private void TriggerOnChannelEmpty() { if (OnChannelEmpty != null) { OnChannelEmpty(); } }
+        private void TriggerOnChannelImpression() { if (OnChannelImpression != null) { OnChannelImpression(); } }
+        private void TriggerOnPlaybackMaximize() { if (OnPlaybackMaximize != null) { OnPlaybackMaximize(); } }
+        private void EnableRendererIfNeeded() { SetRendererEnableState(EnableAdRender); }
+
         private void UpdateVisibilityStats()
         {
             var isVisible = GetVisibilityState();
@@ -588,9 +595,7 @@ namespace evmevo
             EvmevoCore.OnConfigError += OnConfigError;
 
             channelInfo.OnCoreDisable += OnCoreDisable;
-            // These lambdas are new delegate instances each time, so the matching -= in
-            // UnRegisterForChannelEvents does not detach them.
-            channelInfo.EnableRendererIfNeeded += () => {SetRendererEnableState(EnableAdRender);};
+            channelInfo.EnableRendererIfNeeded += EnableRendererIfNeeded;
             channelInfo.ApplyMaterialWithTexture += ApplyTexture;
             channelInfo.ApplyShrinkToFit += ApplyShrinkToFit;
             channelInfo.ApplyFlips += ApplyFlipsBase;
@@ -602,12 +607,12 @@ namespace evmevo
             channelInfo.OnChannelEmpty += OnPlacementEmptyEvent;
             channelInfo.OnChannelImpression += OnPlacementImpressionEvent;
 
-            channelInfo.OnPlaybackInit += () => { if (OnPlaybackInit != null) { OnPlaybackInit(); } };
-            channelInfo.OnPlaybackStarted += () => { if (OnPlaybackStarted != null) { OnPlaybackStarted(); } };
-            channelInfo.OnPlaybackComplete += () => { if (OnPlaybackComplete != null) { OnPlaybackComplete(); } };
-            channelInfo.OnChannelEmpty += () => { if (OnChannelEmpty != null) { OnChannelEmpty(); } };
-            channelInfo.OnChannelImpression += () => { if (OnChannelImpression != null) { OnChannelImpression(); } };
-            channelInfo.OnPlaybackMaximize += () => { if (OnPlaybackMaximize != null) { OnPlaybackMaximize(); } };
+            channelInfo.OnPlaybackInit += TriggerOnPlaybackInit;
+            channelInfo.OnPlaybackStarted += TriggerOnPlaybackStarted;
+            channelInfo.OnPlaybackComplete += TriggerOnPlaybackComplete;
+            channelInfo.OnChannelEmpty += TriggerOnChannelEmpty;
+            channelInfo.OnChannelImpression += TriggerOnChannelImpression;
+            channelInfo.OnPlaybackMaximize += TriggerOnPlaybackMaximize;
         }
 
         private void UnRegisterForChannelEvents()
@@ -615,9 +620,7 @@ namespace evmevo
             EvmevoCore.OnConfigError -= OnConfigError;
 
             channelInfo.OnCoreDisable -= OnCoreDisable;
-            // Removing a new lambda matches no handler that was added, so the lambdas from
-            // registration stay attached.
-            channelInfo.EnableRendererIfNeeded -= () => {SetRendererEnableState(EnableAdRender);};
+            channelInfo.EnableRendererIfNeeded -= EnableRendererIfNeeded;
             channelInfo.ApplyMaterialWithTexture -= ApplyTexture;
             channelInfo.ApplyShrinkToFit -= ApplyShrinkToFit;
             channelInfo.ApplyFlips -= ApplyFlipsBase;
@@ -629,12 +632,12 @@ namespace evmevo
             channelInfo.OnChannelEmpty -= OnPlacementEmptyEvent;
             channelInfo.OnChannelImpression -= OnPlacementImpressionEvent;
 
-            channelInfo.OnPlaybackInit -= () => { if (OnPlaybackInit != null) { OnPlaybackInit(); } };
-            channelInfo.OnPlaybackStarted -= () => { if (OnPlaybackStarted != null) { OnPlaybackStarted(); } };
-            channelInfo.OnPlaybackComplete -= () => { if (OnPlaybackComplete != null) { OnPlaybackComplete(); } };
-            channelInfo.OnChannelEmpty -= () => { if (OnChannelEmpty != null) { OnChannelEmpty(); } };
-            channelInfo.OnChannelImpression -= () => { if (OnChannelImpression != null) { OnChannelImpression(); } };
-            channelInfo.OnPlaybackMaximize -= () => { if (OnPlaybackMaximize != null) { OnPlaybackMaximize(); } };
+            channelInfo.OnPlaybackInit -= TriggerOnPlaybackInit;
+            channelInfo.OnPlaybackStarted -= TriggerOnPlaybackStarted;
+            channelInfo.OnPlaybackComplete -= TriggerOnPlaybackComplete;
+            channelInfo.OnChannelEmpty -= TriggerOnChannelEmpty;
+            channelInfo.OnChannelImpression -= TriggerOnChannelImpression;
+            channelInfo.OnPlaybackMaximize -= TriggerOnPlaybackMaximize;
         }
 
         // VISIBILITY METHODS

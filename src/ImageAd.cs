@@ -169,7 +169,7 @@ namespace evmevo
         internal override void SetRendererEnableState(bool enable) {
             if (_image != null) {
                 if (_image.enabled != enable) {
-                    _image.enabled = true;
+                    _image.enabled = enable;
                 }
             }
         }

@@ -344,7 +344,7 @@ namespace evmevo
                                 var dcx = Mathf.Clamp(cx, pr.xMin, pr.xMax);
                                 var dcy = Mathf.Clamp(cy, pr.yMin, pr.yMax);
 
-                                var point_visible = !CanvasObstructionManager.IsPointBlocked(_cachedViewportPoint, interferingObjects);
+                                var point_visible = !CanvasObstructionManager.IsPointBlocked(new Vector2(dcx, dcy), interferingObjects);
 
                                 // only raycast visible points
                                 if (point_visible)

@@ -263,7 +263,7 @@ namespace evmevo {
         /// </summary>
         internal override void SetRendererEnableState(bool enable) {
             if (_spriteRenderer != null && _spriteRenderer.enabled != enable) {
-                _spriteRenderer.enabled = true;
+                _spriteRenderer.enabled = enable;
             }
         }
 

@@ -140,5 +140,31 @@ namespace Evmevo.Tests
             Assert.Contains(samples, s => Math.Abs(s) > 0.3f);
             Assert.Null(silent.GetComponent<AudioSource>());
         }
+
+        [Fact]
+        public void APlacementSwitchedOffGetsNoEventFromItsSharedChannelAndOnAgainGetsEachOnce()
+        {
+            Start("blue.ppm");
+            var quad = Primitive(PrimitiveType.Quad, Vector3.one);
+            var a = Place(quad, new EvmevoChannel { ChannelName = "shared" });
+            var b = Place(Primitive(PrimitiveType.Quad, Vector3.one), new EvmevoChannel { ChannelName = "shared" });
+            var fired = Record(a);
+            Engine.Frame(2);
+
+            a.enabled = false;
+            quad.GetComponent<MeshRenderer>().enabled = false;
+            fired.Clear();
+            b.Resync();
+            Engine.Frame();
+            Assert.Empty(fired);
+            Assert.False(quad.GetComponent<MeshRenderer>().enabled);
+
+            a.enabled = true;
+            Engine.Frame();
+            fired.Clear();
+            b.Resync();
+            Engine.Frame();
+            Assert.Equal(new[] { "Init", "Started" }, fired);
+        }
     }
 }

@@ -84,5 +84,17 @@ namespace Evmevo.Tests
             Assert.Equal(0.96, ad.Viewability, 5);
             Assert.Equal(new[] { cover }, ad.GetInterferingColliders());
         }
+
+        [Fact]
+        public void UIOverHalfACubeBlocksHalfOfItAndIsListed()
+        {
+            Start("blue.ppm");
+            var ad = Place(Primitive(PrimitiveType.Cube, new Vector3(2, 2, 2)), new EvmevoChannel { ChannelName = "cube" });
+            var cover = UI(Canvas(), typeof(Image), 480, 540, 960, 1080);
+            Engine.Frame(2);
+
+            Assert.Equal(0.5, ad.Viewability, 5);
+            Assert.Equal(new[] { cover }, ad.GetInterferingColliders());
+        }
     }
 }
