@@ -185,5 +185,39 @@ namespace Evmevo.Tests
             Assert.Equal(1, ad.Viewability);
             Assert.Equal(Vector3.one, go.transform.localScale);
         }
+
+        [Fact]
+        public void ASpriteAndAnImageShownOnlyForTheAdAreHiddenAgainWhenTheChannelGoesEmpty()
+        {
+            Start("red.ppm");
+            var renderer = new GameObject("sprite", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+            var image = UI(Canvas(), typeof(Image), 960, 540, 400, 400).GetComponent<Image>();
+            renderer.enabled = image.enabled = false;
+            var sprite = Place(renderer.gameObject, new EvmevoChannel { ChannelName = "sprite" });
+            var ui = Place(image.gameObject, new EvmevoChannel { ChannelName = "image" });
+            Engine.Frame(2);
+            Assert.True(renderer.enabled && image.enabled);
+
+            sprite.ResetTags("none");
+            ui.ResetTags("none");
+            Engine.Frame(2);
+            Assert.Equal(1, sprite.Empties);
+            Assert.False(renderer.enabled);
+            Assert.False(image.enabled);
+        }
+
+        [Fact]
+        public void DestroyingAPlacementWithAnEvmevoShaderMaterialLogsNothing()
+        {
+            Start("red.ppm");
+            var quad = Primitive(PrimitiveType.Quad, Vector3.one);
+            quad.GetComponent<MeshRenderer>().sharedMaterial.SetOverrideTag("EvmevoShaderType", "Unlit");
+            Place(quad, new EvmevoChannel { ChannelName = "destroyed" });
+            Engine.Frame(2);
+
+            Object.Destroy(quad);
+            Engine.Frame();
+            Assert.Empty(Logs);
+        }
     }
 }
