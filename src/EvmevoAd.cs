@@ -208,9 +208,10 @@ namespace evmevo
         /// </summary>
         private void OnAudioFilterRead(float[] data, int channels)
         {
-            if (AdBase != null)
+            var adBase = AdBase;
+            if (adBase != null)
             {
-                AdBase.FillAudioBuffers(data, channels);
+                adBase.FillAudioBuffers(data, channels);
             }
         }
         #endregion
@@ -284,6 +285,7 @@ namespace evmevo
                     Instantiate(EvmevoChannel);
                 EvmevoChannel channel =
                     instantiatedEvmevoChannel.ChannelData;
+                Destroy(instantiatedEvmevoChannel);
 
                 Initialize(channel);
             }

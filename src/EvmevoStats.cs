@@ -62,6 +62,8 @@ namespace evmevo
             _evmevoAd = null;
             _evmevoMesh = null;
             _rectTransform = null;
+            Destroy(_guiTexture);
+            Destroy(_progressBarTexture);
             _guiTexture = null;
             _progressBarTexture = null;
         }

@@ -377,10 +377,8 @@ namespace evmevo
                 yFactor = (flipY ? -1 : 1); // Not using unity texture loader here, so if flipY, the texture coming from native side needs to be flipped
 
             UnityEngine.Rect uvRect = GetRawImageUVRectCallback();
-            // The flip is stored in uvRect.height and compared against uvRect.y. For a default
-            // rect (y = 0) the two never match, so the UV rect is rewritten on every playback
-            // start.
-            if (yFactor != uvRect.y)
+            // The flip is stored in uvRect.height, so the UV rect is rewritten only when it changes.
+            if (yFactor != uvRect.height)
             {
                 // A height of -1 samples the texture upside down. A height of 1 samples it
                 // upright.
@@ -661,9 +659,8 @@ namespace evmevo
             if (isMissingRawImageCallbacks)
             {
                 EvmevoDebug.LogError("Please Use Raw Image Animated Texture component.\nAborting execution!");
-                // The method carries on after deactivating the object, so the rect is still
-                // registered with a null rectTransform because StoreRawImageValues never ran.
                 this.gameObject.SetActive(false);
+                return;
             }
             else if(!RawImagePresentCallback())
             {

@@ -360,8 +360,8 @@ namespace evmevo {
 
             corners[1] = transform.InverseTransformPoint(centerPt + new Vector3(_spriteRenderer.bounds.extents.x, _spriteRenderer.bounds.extents.y, 0));
             corners[0] = transform.InverseTransformPoint(centerPt + new Vector3(-_spriteRenderer.bounds.extents.x, _spriteRenderer.bounds.extents.y, 0));
-            corners[2] = transform.InverseTransformPoint(centerPt + new Vector3(_spriteRenderer.bounds.extents.x, -_spriteRenderer.bounds.extents.y, 0));
-            corners[3] = transform.InverseTransformPoint(centerPt + new Vector3(-_spriteRenderer.bounds.extents.x, -_spriteRenderer.bounds.extents.y, 0));
+            corners[3] = transform.InverseTransformPoint(centerPt + new Vector3(_spriteRenderer.bounds.extents.x, -_spriteRenderer.bounds.extents.y, 0));
+            corners[2] = transform.InverseTransformPoint(centerPt + new Vector3(-_spriteRenderer.bounds.extents.x, -_spriteRenderer.bounds.extents.y, 0));
 
             _spriteRenderer.transform.rotation = currentRotation;
             _planeRaycastPoints = EvmevoMath.DistributePointsOnPlane(corners);

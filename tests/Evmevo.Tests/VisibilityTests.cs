@@ -96,5 +96,20 @@ namespace Evmevo.Tests
             Assert.Equal(0.5, ad.Viewability, 5);
             Assert.Equal(new[] { cover }, ad.GetInterferingColliders());
         }
+
+        [Fact]
+        public void UIOverTheLeftFifthOfASpriteBlocksTwoColumnsOfItsGrid()
+        {
+            Start("red.ppm");
+            var sprite = new GameObject("sprite", typeof(SpriteRenderer));
+            sprite.transform.localScale = new Vector3(4, 4, 1);
+            var ad = Place(sprite, new EvmevoChannel { ChannelName = "sprite" });
+            // The 4 by 2 units of the creative span 773 to 1147 pixels; the first two columns lie left of 850.
+            var cover = UI(Canvas(), typeof(Image), 425, 540, 850, 1080);
+            Engine.Frame(2);
+
+            Assert.Equal(0.8, ad.Viewability, 5);
+            Assert.Equal(new[] { cover }, ad.GetInterferingColliders());
+        }
     }
 }
