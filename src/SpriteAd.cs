@@ -259,7 +259,7 @@ namespace evmevo {
 
 
         /// <summary>
-        /// Only ever turns the renderer on when its state differs from the requested one.
+        /// Sets the renderer to the requested state when its current state differs.
         /// </summary>
         internal override void SetRendererEnableState(bool enable) {
             if (_spriteRenderer != null && _spriteRenderer.enabled != enable) {
