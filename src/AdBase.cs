@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
-using AOT;
-using UnityEngine.Rendering;
-using System.Linq;
 
 namespace evmevo
 {

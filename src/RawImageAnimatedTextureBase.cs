@@ -1,18 +1,6 @@
 using UnityEngine;
-using System.Runtime.InteropServices;
 using System;
-using Transform = UnityEngine.Transform;
-using HideInInspector = UnityEngine.HideInInspector;
-using GameObject = UnityEngine.GameObject;
 using System.Collections.Generic;
-using Type = System.Type;
-using IntPtr = System.IntPtr;
-using System.Runtime.InteropServices.ComTypes;
-using System.Runtime.CompilerServices;
-using UnityEngine.SceneManagement;
-using UnityEngine.Events;
-using UnityEngine.UI;
-using Camera = UnityEngine.Camera;
 
 namespace evmevo
 {
