@@ -113,7 +113,7 @@ namespace evmevo
 
         internal abstract bool ValidateEntity();
         internal abstract void LoadUniqueReferences();
-        internal abstract void UnLoadUnuiqeReferences();
+        internal abstract void UnLoadUniqueReferences();
         internal abstract void ApplyFlips();
         internal abstract void ApplyTexture();
         internal abstract void ApplyShrinkToFit();
@@ -225,7 +225,7 @@ namespace evmevo
                 RestoreFlips();
                 RestoreScale();
 
-                UnLoadUnuiqeReferences();
+                UnLoadUniqueReferences();
 
                 _originalMaterial = null;
 
@@ -440,24 +440,24 @@ namespace evmevo
             // one that passes the minimum beats one that does not, then higher viewability wins,
             // then higher visibility, then the smaller angle. If the current entity fails the
             // minimum and the stored numbers pass, nothing changes.
-            bool currentChannelIsPasssingMinimumVisibility = VisibilityPassMinimum(
+            bool currentIsPassingMinimumVisibility = VisibilityPassMinimum(
                 Angle,
                 Visibility,
                 Viewability);
 
-            bool nextChannelIsPasssingMinimumVisibility = VisibilityPassMinimum(
+            bool storedIsPassingMinimumVisibility = VisibilityPassMinimum(
                 channelInfo.Angle,
                 channelInfo.Visibility,
                 channelInfo.Viewability);
 
-            if (currentChannelIsPasssingMinimumVisibility && !nextChannelIsPasssingMinimumVisibility)
+            if (currentIsPassingMinimumVisibility && !storedIsPassingMinimumVisibility)
             {
                 // This is better, because it was not passing, so we want to override with this one
                 channelInfo.Angle = Angle;
                 channelInfo.Visibility = Visibility;
                 channelInfo.Viewability = Viewability;
             }
-            else if (currentChannelIsPasssingMinimumVisibility && nextChannelIsPasssingMinimumVisibility)
+            else if (currentIsPassingMinimumVisibility && storedIsPassingMinimumVisibility)
             {
                 // Compare best visibilities
                 if (Viewability > channelInfo.Viewability)
@@ -490,7 +490,7 @@ namespace evmevo
                     }
                 }
             }
-            else if (!currentChannelIsPasssingMinimumVisibility && !nextChannelIsPasssingMinimumVisibility)
+            else if (!currentIsPassingMinimumVisibility && !storedIsPassingMinimumVisibility)
             {
                 if (Visibility > channelInfo.Visibility)
                 {

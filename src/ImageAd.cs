@@ -42,14 +42,14 @@ namespace evmevo
 
 
 	    /// <summary>
-	    /// Registers this rect as an ad rect with the obstruction manager. UnLoadUnuiqeReferences
+	    /// Registers this rect as an ad rect with the obstruction manager. UnLoadUniqueReferences
 	    /// must remove it again.
 	    /// </summary>
 	    internal override void LoadUniqueReferences() {
 		    CanvasObstructionManager.AddEvmevoRect(rectTransform);
 	    }
 
-	    internal override void UnLoadUnuiqeReferences() {
+	    internal override void UnLoadUniqueReferences() {
 		    CanvasObstructionManager.RemoveEvmevoRect(rectTransform);
 	    }
 

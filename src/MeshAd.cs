@@ -64,7 +64,7 @@ namespace evmevo
             if (_evmevoMesh) EvmevoChannel.AllowShrinkToFit &= _evmevoMesh.SegmentCount == 1;
         }
 
-        internal override void UnLoadUnuiqeReferences()
+        internal override void UnLoadUniqueReferences()
         {
             if (EvmevoPhysicsUtility.EndRaycast != null)
                 EvmevoPhysicsUtility.EndRaycast(transform.gameObject);

@@ -43,12 +43,12 @@ namespace evmevo
 
         internal override void LoadUniqueReferences()
         {
-            // Registers the rect with the obstruction manager, and UnLoadUnuiqeReferences removes
+            // Registers the rect with the obstruction manager, and UnLoadUniqueReferences removes
             // it again.
             CanvasObstructionManager.AddEvmevoRect(rectTransform);
         }
 
-        internal override void UnLoadUnuiqeReferences()
+        internal override void UnLoadUniqueReferences()
         {
             CanvasObstructionManager.RemoveEvmevoRect(rectTransform);
         }
@@ -88,22 +88,22 @@ namespace evmevo
             var channelInfoSetup = channelInfo.channelInfoSetup;
             if (channelInfoSetup.ScaleMode == 1)
             {
-                float nfa = channelInfoSetup.AspectRatio;
+                float targetAspect = channelInfoSetup.AspectRatio;
                 // The aspect ratio on screen includes local scale. For example, a 200x100 rect at
                 // scale (1,1) gives 2.0.
-                float aspect = rectTransform.rect.width * rectTransform.localScale.x / (rectTransform.rect.height * rectTransform.localScale.y);
+                float currentAspect = rectTransform.rect.width * rectTransform.localScale.x / (rectTransform.rect.height * rectTransform.localScale.y);
 
-                if (aspect != nfa)
+                if (currentAspect != targetAspect)
                 {
                     // Scales down one axis from the original scale. If the original aspect is 2
                     // and the target is 4, y becomes origScaleY/4*2 = origScaleY/2.
-                    if (nfa > origAspect)
+                    if (targetAspect > origAspect)
                     {
-                        rectTransform.localScale = new Vector3(origScaleX, origScaleY / nfa * origAspect, rectTransform.localScale.z);
+                        rectTransform.localScale = new Vector3(origScaleX, origScaleY / targetAspect * origAspect, rectTransform.localScale.z);
                     }
                     else
                     {
-                        rectTransform.localScale = new Vector3(origScaleX * nfa / origAspect, origScaleY, rectTransform.localScale.z);
+                        rectTransform.localScale = new Vector3(origScaleX * targetAspect / origAspect, origScaleY, rectTransform.localScale.z);
                     }
                 }
             }
@@ -302,13 +302,13 @@ namespace evmevo
                 for (int xi = 0; xi < scanWidth; ++xi)
                 {
                     var xpos = (xi + 0.5f) / scanWidth;
-                    var b = CalculatePointToCheck(clockwiseRectCorners, vw, vh, ypos, xpos);
+                    var pointToCheck = CalculatePointToCheck(clockwiseRectCorners, vw, vh, ypos, xpos);
                     if (renderMode == RenderMode.ScreenSpaceCamera)
                     {
-                        b = EvmevoCamera.WorldToDisplay(b);
+                        pointToCheck = EvmevoCamera.WorldToDisplay(pointToCheck);
                     }
                     Vector2[] screenCorners = EvmevoCamera.GetDisplayCorners();
-                    var testResult = EvmevoMath.IsPointWithinRect(b, screenCorners);
+                    var testResult = EvmevoMath.IsPointWithinRect(pointToCheck, screenCorners);
                     if (testResult)
                     {
                         ++count;
@@ -339,7 +339,7 @@ namespace evmevo
         {
             Vector2[] screenCorners = EvmevoCamera.GetDisplayCorners();
 
-            List<Vector2> aIntersectionWithShape;
+            List<Vector2> counterClockwiseRectCorners;
             // Passes the corners in the order 1,0,3,2, which keeps the quad's outline going around
             // its edges.
             Vector2 a = clockwiseRectCorners[1];
@@ -347,8 +347,8 @@ namespace evmevo
             Vector2 c = clockwiseRectCorners[3];
             Vector2 d = clockwiseRectCorners[2];
 
-            aIntersectionWithShape = new List<Vector2> { a, b, c, d };
-            float score = (float)EvmevoMath.CalculateScreenScore(aIntersectionWithShape, screenCorners);
+            counterClockwiseRectCorners = new List<Vector2> { a, b, c, d };
+            float score = (float)EvmevoMath.CalculateScreenScore(counterClockwiseRectCorners, screenCorners);
             return score;
         }
     }

@@ -328,7 +328,7 @@ namespace evmevo
             else
                 ApplyOriginalScaleRawImage();
 
-            ApplyUVFlipsToRawImageuvRectIfNeeded();
+            ApplyUVFlipsToRawImageUVRectIfNeeded();
 
             ApplyEvmevoShaderSettings(animatedTextureM);
         }
@@ -346,7 +346,7 @@ namespace evmevo
             }
         }
 
-        private void ApplyUVFlipsToRawImageuvRectIfNeeded()
+        private void ApplyUVFlipsToRawImageUVRectIfNeeded()
         {
             // We're taking into account both media-class, and scale. Scale x,y will never be negative (Evmevo limitation only accepts 0.0>1.0), 
             // but we often need to flip vertically, especially with 'FullCanvasClip' media types.
@@ -549,8 +549,8 @@ namespace evmevo
             if(audioSupport)
             {
                 animatedTexture.audioSupport = true;
-                AudioSource at = evmevoBasePlacement.AddComponent<AudioSource>();
-                at.spatialBlend = 0f;  // converge mode to 2D for audio.                  
+                AudioSource audioSource = evmevoBasePlacement.AddComponent<AudioSource>();
+                audioSource.spatialBlend = 0f;  // converge mode to 2D for audio.                  
             }
 
 

@@ -47,7 +47,7 @@ namespace evmevo {
             }
         }
 
-        internal override void UnLoadUnuiqeReferences() {
+        internal override void UnLoadUniqueReferences() {
             if (EvmevoPhysicsUtility.EndRaycast != null) {
                 EvmevoPhysicsUtility.EndRaycast(transform.gameObject);
             }
@@ -116,14 +116,14 @@ namespace evmevo {
             Vector3 newScale;
             bool needRecalcCorners = false;
             var channelInfoSetup = channelInfo.channelInfoSetup;
-            var _nextTexture = channelInfo.activeTexture;
+            var nextTexture = channelInfo.activeTexture;
 
             if (channelInfoSetup.ScaleMode == 0) {
                 int width = 1;
                 int height = 1;
-                if (_nextTexture != null) {
-                    width = _nextTexture.width;
-                    height = _nextTexture.height;
+                if (nextTexture != null) {
+                    width = nextTexture.width;
+                    height = nextTexture.height;
                 }
 
                 // For example, a 200x100 texture at unit scale gives aspect 2. Against a 100x100
