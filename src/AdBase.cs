@@ -669,12 +669,10 @@ namespace evmevo
 
         private void OnPlacementEmptyEvent()
         {
-            bool shouldBeEnabled = true;
-
             // An empty channel hides a renderer that started out disabled and was being shown only
             // for the ad. A renderer that was enabled from the start stays visible with its
             // original asset.
-            if (!rendererInitiallyEnabled && EnableAdRender == shouldBeEnabled)
+            if (!rendererInitiallyEnabled && EnableAdRender)
             {
                 SetRendererEnableState(false);
             }

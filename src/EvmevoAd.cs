@@ -12,12 +12,12 @@ namespace evmevo
     public class EvmevoAd : MonoBehaviour
     {
         #region Public members
-        [HeaderAttribute("Channel")]
+        [Header("Channel")]
         public EvmevoChannelSO EvmevoChannel;
 
         internal AdBase AdBase;
 
-        [HeaderAttribute("Placement")]
+        [Header("Placement")]
         public bool FlipX = false;
         public bool FlipY = false;
         public bool EnableRender = true;

@@ -25,10 +25,10 @@ namespace evmevo
         #region GUI variables
         public int GUIDepth = 1;
         public int FontSize = 15;
-        [RangeAttribute(0, 1)]
+        [Range(0, 1)]
         public float BackgroundAlpha = 0.75f;
 
-        [HeaderAttribute("Placement")]
+        [Header("Placement")]
         public bool ShowType = true;
         public bool ShowState = true;
         public bool ShowAngle = true;
@@ -37,7 +37,7 @@ namespace evmevo
         public bool ShowImpressions = true;
         public bool ShowEmpties = true;
 
-        [HeaderAttribute("Channel")]
+        [Header("Channel")]
         public bool ShowTotalImpressions = true;
         public bool ShowTotalEmpties = true;
         public bool ShowImpressionProgress = true;

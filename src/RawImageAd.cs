@@ -339,7 +339,6 @@ namespace evmevo
         {
             Vector2[] screenCorners = EvmevoCamera.GetDisplayCorners();
 
-            List<Vector2> counterClockwiseRectCorners;
             // Passes the corners in the order 1,0,3,2, which keeps the quad's outline going around
             // its edges.
             Vector2 a = clockwiseRectCorners[1];
@@ -347,7 +346,7 @@ namespace evmevo
             Vector2 c = clockwiseRectCorners[3];
             Vector2 d = clockwiseRectCorners[2];
 
-            counterClockwiseRectCorners = new List<Vector2> { a, b, c, d };
+            var counterClockwiseRectCorners = new List<Vector2> { a, b, c, d };
             float score = (float)EvmevoMath.CalculateScreenScore(counterClockwiseRectCorners, screenCorners);
             return score;
         }

@@ -268,17 +268,15 @@ namespace evmevo
         {
             Vector2[] screenCorners = EvmevoCamera.GetDisplayCorners();
 
-            List<Vector2> tempList;
             // Reorders the clockwise corners to 1,0,3,2, which reverses the winding passed to
             // CalculateScreenScore.
             List<Vector2> counterClockwiseRectCorners = new List<Vector2>{ clockwiseRectCorners[1],
                                                                                                                     clockwiseRectCorners[0],
                                                                                                                     clockwiseRectCorners[3],
                                                                                                                     clockwiseRectCorners[2]};
-            tempList = counterClockwiseRectCorners;
 
 
-            float visibilityScore = (float)EvmevoMath.CalculateScreenScore(tempList, screenCorners);
+            float visibilityScore = (float)EvmevoMath.CalculateScreenScore(counterClockwiseRectCorners, screenCorners);
 
             return visibilityScore;
 
@@ -356,7 +354,7 @@ namespace evmevo
             int mediaClass = animatedTexture.MediaClass;
             // MediaClass 1 is treated as video here and 0 as image, the same mapping
             // SetNextMediaShaderConfiguration uses.
-            bool isVideo = (mediaClass == 1 ? true : false);
+            bool isVideo = mediaClass == 1;
 
             // Evmevo Media class will flip the uv.rect by it's own, so we need to counter this flip, and remains with unflipped uv.rect in case of Video
             if (EvmevoCore.IsUsingUnityImageLoader)
@@ -506,7 +504,7 @@ namespace evmevo
             }
             else
             {
-                mediaAspect = ((float)width) / ((float)height);
+                mediaAspect = (float)width / height;
             }
         }
 
@@ -745,7 +743,7 @@ namespace evmevo
 
             // An empty or absent tag means the material does not belong to Evmevo. The inner
             // material then stays null and the shader settings are skipped.
-            isEvmevoShader = (String.IsNullOrEmpty(evmevoType) ? false : true);
+            isEvmevoShader = !String.IsNullOrEmpty(evmevoType);
 
             if (isEvmevoShader)
                 animatedTextureEvmevoShaderMaterial = m;       

@@ -91,7 +91,7 @@ namespace evmevo {
                 // PPU is scaled by the larger width or height ratio so the ad fits inside the
                 // original sprite's world size. For example, a 100x100 original at 100 PPU with a
                 // 400x200 texture gives max(4,2)*100 = 400 PPU, which makes the ad 1x0.5 units.
-                var spritePPU = (float)Math.Max((float)newTexture.width / _originalSpriteRect.width, (float)newTexture.height / _originalSpriteRect.height) * _originalSpritePPU;
+                var spritePPU = Math.Max(newTexture.width / _originalSpriteRect.width, newTexture.height / _originalSpriteRect.height) * _originalSpritePPU;
                 _spriteRenderer.sprite = Sprite.Create(newTexture, new Rect(0, 0, newTexture.width, newTexture.height), pivotNorm, spritePPU);
 
                 //Make sure renderer bounds are updated -> fixes other issues
@@ -224,7 +224,7 @@ namespace evmevo {
 
                     // Divides by the full scan grid rather than by the number of sample points, so
                     // the result is the hit share of that grid.
-                    scannedPercentage = (double)numberOfPointsScanned / (double)(scanWidth * scanHeight);                   
+                    scannedPercentage = (double)numberOfPointsScanned / (scanWidth * scanHeight);                   
                 }
                 PutVisibilities(angle, displayPercentage, scannedPercentage);
             }
