@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Evmevo.Tests
 {
-    /// <summary>Jobs 8 to 11: playback and impressions, channel set-up, channel calls and audio.</summary>
+    /// <summary>Playback and impressions, channel set-up, channel calls and audio.</summary>
     public class ChannelTests : Scene
     {
         [Fact]

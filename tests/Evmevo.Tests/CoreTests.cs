@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Evmevo.Tests
 {
-    /// <summary>Job 1, the core, and job 12, the fallback paths.</summary>
+    /// <summary>The core, and the fallback paths.</summary>
     public class CoreTests : Scene
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Evmevo.Tests
 {
-    /// <summary>Jobs 2 to 6: the four kinds of placement, and the EvmevoMesh.</summary>
+    /// <summary>The four kinds of placement, and the EvmevoMesh.</summary>
     public class PlacementTests : Scene
     {
         [Fact]

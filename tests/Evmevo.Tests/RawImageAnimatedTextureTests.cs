@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Evmevo.Tests
 {
-    /// <summary>Job 14: the older RawImage component and the AnimatedTexture on its hidden quad.</summary>
+    /// <summary>The older RawImage component and the AnimatedTexture on its hidden quad.</summary>
     public class RawImageAnimatedTextureTests : Scene
     {
         /// <summary>A 400 by 400 RawImage in mid-screen, with an Evmevo shader material, set up before it starts.</summary>

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Evmevo.Tests
 {
-    /// <summary>Job 13: the stats overlay.</summary>
+    /// <summary>The stats overlay.</summary>
     public class StatsTests : Scene
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Evmevo.Tests
 {
-    /// <summary>Job 7: angle, visibility, viewability and what blocks a placement.</summary>
+    /// <summary>Angle, visibility, viewability and what blocks a placement.</summary>
     public class VisibilityTests : Scene
     {
         private EvmevoAd Quad(string channel, Vector3 position, float turn = 0)
