@@ -275,9 +275,9 @@ namespace evmevo
 
                 if (ShowVisibility)
                 {
-                    string visiblityText = (adBase.Visibility * 100).ToString("0.0");
-                    string visiblityLiteral = visiblityText + "%";
-                    text += StyleStatText("Visiblity", visiblityLiteral, textColor);
+                    string visibilityText = (adBase.Visibility * 100).ToString("0.0");
+                    string visibilityLiteral = visibilityText + "%";
+                    text += StyleStatText("Visiblity", visibilityLiteral, textColor);
                 }
 
                 if (ShowViewability)

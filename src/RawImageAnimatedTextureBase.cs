@@ -125,11 +125,11 @@ namespace evmevo
         /// "not visible" defaults unless the RawImage is present and enabled, a camera exists, and
         /// the canvas is not in world space.
         /// </summary>
-        private void CustomVisibilityScoreDelegate(out double visibility, out double viewabilty, out double angle)
+        private void CustomVisibilityScoreDelegate(out double visibility, out double viewability, out double angle)
         {
             visibility = 0d;
 
-            viewabilty = 0d;
+            viewability = 0d;
 
             // 90 degrees is visible 
             angle = 180d;
@@ -179,7 +179,7 @@ namespace evmevo
                         }
 
                         // 4 columns by 3 rows of sample points.
-                        viewabilty = GetRectVisibilityPercentage(clockwiseWorldCorners, camera, renderMode, 4, 3);
+                        viewability = GetRectVisibilityPercentage(clockwiseWorldCorners, camera, renderMode, 4, 3);
                         visibility = GetAreaOfQuadrilateral(cornersOfRectInScreenPlane);
 
                         // A screen-space canvas always faces the display, so the angle is fixed at
